@@ -63,10 +63,10 @@ public static class Game
         var dir = Path.GetDirectoryName(Path.GetFullPath(manifestPath))!;
         var manifest = JsonDocument.Parse(File.ReadAllText(manifestPath)).RootElement;
         var id = manifest.GetProperty("id").GetString();
-        if (manifest.GetProperty("has_pck").GetBoolean()
-            && !ProjectSettings.LoadResourcePack(Path.Combine(dir, id + ".pck")))
+        if (manifest.GetProperty("has_pck").GetBoolean())
         {
-            Console.WriteLine($"[game] failed to load {id}.pck");
+            var loaded = ProjectSettings.LoadResourcePack(Path.Combine(dir, id + ".pck"));
+            Console.WriteLine($"[game] {(loaded ? "loaded" : "failed to load")} {id}.pck");
         }
 
         if (!manifest.GetProperty("has_dll").GetBoolean())
@@ -77,9 +77,11 @@ public static class Game
         var assembly = Assembly.LoadFrom(Path.Combine(dir, id + ".dll"));
         foreach (var type in assembly.GetTypes())
         {
-            var initializer = type.GetCustomAttribute<ModInitializerAttribute>();
-            type.GetMethod(initializer?.MethodName ?? "", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)
-                ?.Invoke(null, null);
+            if (type.GetCustomAttribute<ModInitializerAttribute>() is { } initializer)
+            {
+                type.GetMethod(initializer.MethodName, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)!.Invoke(null, null);
+                Console.WriteLine($"[game] {id}: called {type.FullName}.{initializer.MethodName}");
+            }
         }
 
         return assembly;

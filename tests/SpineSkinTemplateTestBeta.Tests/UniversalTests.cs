@@ -37,7 +37,7 @@ public class UniversalTests
     {
         Assert.Contains("loaded pck: " + Path.Combine(AppContext.BaseDirectory, "SpineSkinTemplate_Universal.pck"), StartLog);
         Assert.DoesNotContain("patch skip", StartLog);
-        Assert.EndsWith("SpineSkinTemplate_Universal initialized." + Environment.NewLine, StartLog);
+        Assert.Contains("SpineSkinTemplate_Universal initialized.", StartLog);
     }
 
     [Fact]
