@@ -47,7 +47,7 @@ namespace MegaCrit.Sts2.Core.Bindings.MegaSpine
         /// <summary>
         /// Null when the skeleton has no animation of that name.
         /// </summary>
-        public MegaTrackEntry SetAnimation(string name, bool loop = true)
+        public MegaTrackEntry SetAnimation(string name, bool loop)
         {
             if (!sprite.HasAnimation(name))
             {

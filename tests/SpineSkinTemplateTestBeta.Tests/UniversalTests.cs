@@ -43,15 +43,17 @@ public class UniversalTests
     [Fact]
     public void Start_FallsBackToTheTestBetaPack_AndLogsABrokenOrMissingPack()
     {
-        File.Delete(Path.Combine(AppContext.BaseDirectory, "SpineSkinTemplate_Universal.pck"));
+        var universal = Path.Combine(AppContext.BaseDirectory, "SpineSkinTemplate_Universal.pck");
+        var beta = Path.Combine(AppContext.BaseDirectory, "SpineSkinTemplate_TestBeta.pck");
+        File.Delete(universal);
         Load();
-        Assert.Contains("loaded pck: " + Path.Combine(AppContext.BaseDirectory, "SpineSkinTemplate_TestBeta.pck"), Log.ToString());
+        Assert.Contains("loaded pck: " + beta, Log.ToString());
 
-        File.WriteAllText(Path.Combine(AppContext.BaseDirectory, "SpineSkinTemplate_TestBeta.pck"), "not a pack");
+        File.WriteAllText(beta, "not a pack");
         Load();
-        Assert.Contains("failed to load pck: " + Path.Combine(AppContext.BaseDirectory, "SpineSkinTemplate_TestBeta.pck"), Log.ToString());
+        Assert.Contains("failed to load pck: " + beta, Log.ToString());
 
-        File.Delete(Path.Combine(AppContext.BaseDirectory, "SpineSkinTemplate_TestBeta.pck"));
+        File.Delete(beta);
         Load();
         Assert.Contains("[SpineSkinTemplate_Universal] pck not found.", Log.ToString());
     }
