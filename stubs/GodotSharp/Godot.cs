@@ -62,6 +62,9 @@ namespace Godot
         internal string Text { get; init; }
     }
 
+    /// <summary>
+    /// Each load gives a new resource: the stand-in keeps no cache, whatever the cache mode.
+    /// </summary>
     public static class ResourceLoader
     {
         public enum CacheMode
