@@ -20,7 +20,8 @@ if (args.Length < 3 || !int.TryParse(args[1], out var act))
     return 2;
 }
 
-var unknown = args.Skip(2).Where(hero => Game.NewPlayer(hero, act) == null).ToList();
+var heroes = args.Skip(2).ToList();
+var unknown = heroes.Where(hero => !Game.Heroes.Contains(hero)).ToList();
 if (unknown.Count > 0)
 {
     Console.Error.WriteLine($"no such hero: {string.Join(", ", unknown)}; the heroes are {string.Join(", ", Game.Heroes)}");
@@ -28,7 +29,7 @@ if (unknown.Count > 0)
 }
 
 Game.LoadMod(args[0]);
-var players = args.Skip(2).Select(hero => Game.NewPlayer(hero, act)!).ToList();
+var players = heroes.Select(hero => Game.NewPlayer(hero, act)).ToList();
 foreach (var player in players)
 {
     Game.Print("combat", player, Game.Combat(player));
@@ -53,7 +54,8 @@ return 0;
 /// </summary>
 public static class Game
 {
-    public static readonly string[] Heroes = ["Ironclad", "Silent", "Defect", "Necrobinder", "Regent"];
+    public static readonly string[] Heroes = typeof(CharacterModel).Assembly.GetTypes()
+        .Where(type => type.IsSubclassOf(typeof(CharacterModel))).Select(type => type.Name).ToArray();
 
     /// <summary>
     /// Reads the manifest, loads the pack and the dll that it names, and calls the mod's initializer.
@@ -88,12 +90,12 @@ public static class Game
     }
 
     /// <summary>
-    /// Null for a name that is no hero of the game.
+    /// A player of one of the Heroes, in the act given.
     /// </summary>
-    public static Player? NewPlayer(string hero, int act)
+    public static Player NewPlayer(string hero, int act)
     {
-        var type = Heroes.Contains(hero) ? typeof(CharacterModel).Assembly.GetType("MegaCrit.Sts2.Core.Models.Characters." + hero) : null;
-        return type == null ? null : new Player { Character = (CharacterModel)Activator.CreateInstance(type)!, RunState = new RunState { CurrentActIndex = act } };
+        var type = typeof(CharacterModel).Assembly.GetType("MegaCrit.Sts2.Core.Models.Characters." + hero)!;
+        return new Player { Character = (CharacterModel)Activator.CreateInstance(type)!, RunState = new RunState { CurrentActIndex = act } };
     }
 
     /// <summary>

@@ -30,7 +30,7 @@ public class UniversalTests
 
     private static void Load() => Game.LoadMod(Path.Combine(AppContext.BaseDirectory, "SpineSkinTemplateTestBeta.json"));
 
-    private static Player Hero(string name) => Game.NewPlayer(name, 0)!;
+    private static Player Hero(string name) => Game.NewPlayer(name, 0);
 
     [Fact]
     public void Start_LoadsTheUniversalPackBeforeTheTestBetaOne_AndInstallsEveryHook()

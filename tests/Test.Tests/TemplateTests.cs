@@ -34,7 +34,7 @@ public class TemplateTests
         paths[hero] = path;
     }
 
-    private static Player Hero(string name, int act = 0) => Game.NewPlayer(name, act)!;
+    private static Player Hero(string name, int act = 0) => Game.NewPlayer(name, act);
 
     [Fact]
     public void Start_AppliesTheThreePatchesUnderTheModsId()
