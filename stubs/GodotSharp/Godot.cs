@@ -118,8 +118,6 @@ namespace Godot
 
         private Variant(object value) => _value = value;
 
-        public static Variant From<T>(in T from) => new(from);
-
         public static implicit operator Variant(GodotObject from) => new(from);
 
         public GodotObject AsGodotObject() => _value as GodotObject;

@@ -60,7 +60,7 @@ namespace SpineSkinTemplateTestBeta.Scripts
 
             // Replacing the skeleton data rebuilds the skeleton, so it is read back afterwards
             // rather than before.
-            megaSprite.SetSkeletonDataRes(new MegaCrit.Sts2.Core.Bindings.MegaSpine.MegaSkeletonDataResource(Godot.Variant.From(ref skelRes)));
+            megaSprite.SetSkeletonDataRes(new MegaCrit.Sts2.Core.Bindings.MegaSpine.MegaSkeletonDataResource(skelRes));
 
             var skeleton = megaSprite.GetSkeleton();
             if (skeleton == null)
