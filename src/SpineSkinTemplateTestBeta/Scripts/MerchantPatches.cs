@@ -86,12 +86,12 @@ namespace SpineSkinTemplateTestBeta.Scripts
                 }
 
                 var player = players[i];
-                if (player is not object playerObj)
+                if (player == null)
                 {
                     continue;
                 }
 
-                var character = HarmonyLib.AccessTools.Property(playerObj.GetType(), "Character")?.GetValue(playerObj);
+                var character = HarmonyLib.AccessTools.Property(player.GetType(), "Character")?.GetValue(player);
                 var characterTypeName = character?.GetType().Name;
                 var skinPath = SkinPathRegistry.GetMerchantSkinPath(characterTypeName ?? string.Empty);
                 // Heroes without a merchant skin are skipped before touching the node tree.
