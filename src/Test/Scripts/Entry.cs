@@ -107,7 +107,7 @@ public static class Entry
     {
         private static void Postfix(NCreature __instance)
         {
-            Player? player = __instance?.Entity?.Player;
+            Player? player = __instance.Entity?.Player;
             if (player == null)
                 return;
 
